@@ -216,9 +216,9 @@ namespace TestComData
                 return false;
             }
 
-            // Same block rule as data reads and writes: blocks 1 to 63, excluding every block
-            // where blockNumber % 4 == 3 (3, 7, 11 and so on).
-            if (!IsBlockNumberValid(blockNumber) || (blockNumber % 4) == 3)
+            // Blocks 1 to 63, sector trailers (3, 7, 11 and so on) included: the key of the
+            // block's sector is changed.
+            if (!IsBlockNumberValid(blockNumber))
             {
                 errMsg = Resources.Messages.Invalid_Block_Nember_Read_Write_Key;
                 return false;
@@ -272,7 +272,7 @@ namespace TestComData
         /// <summary>
         /// Builds a 16-byte block: new key in bytes 0-5, four fixed access bytes in 6-9, and the
         /// new key again in 10-15. It then authenticates with the old key as key A and writes the
-        /// block to blockNumber.
+        /// block to the trailer of blockNumber's sector.
         /// </summary>
         private bool ChangeKeyA(int blockNumber, byte[] oldKey, byte[] newKey, out string errMsg)
         {
@@ -299,7 +299,7 @@ namespace TestComData
 
             if (response)
             {
-                var writeResult = WriteToMifare(blockNumber, combinedKeys);
+                var writeResult = WriteToMifare(blockNumber / 4 * 4 + 3, combinedKeys);
                 
                 if(writeResult)
                     return writeResult;
