@@ -231,7 +231,7 @@ namespace TestComData
         /// <summary>
         /// change card key
         /// </summary>
-        private void ChangeCardKey(string oldkey, string newKey, out bool ok, out string errMsg)
+        public void ChangeCardKey(string oldkey, string newKey, out bool ok, out string errMsg)
         {
             ok = true;
             errMsg = "";

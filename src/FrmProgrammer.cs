@@ -32,7 +32,7 @@ namespace TestComData
         /// <summary>
         /// For each presented card: shows any error and stops, then shows the old number. Unless
         /// read-only is checked, it writes txtNew and advances it by one, e.g. after writing 41 the
-        /// field shows 42.
+        /// field shows 42. With change key checked, it then changes the card's key.
         /// </summary>
         void Card_Card(object sender, TestComData.EventArguments.EltarelCardEventArgs e)
         {
@@ -60,6 +60,16 @@ namespace TestComData
                 if (!string.IsNullOrEmpty(msg))
                 {
                     MessageBox.Show(msg);
+                }
+                if (chkChangeKey.Checked)
+                {
+                    // Re-keys the number's sector from the master key to the alternate key that
+                    // DualiWrapperV2 falls back to, so the card stays readable here.
+                    _card.ChangeCardKey("", "123456", out _, out msg);
+                    if (!string.IsNullOrEmpty(msg))
+                    {
+                        MessageBox.Show(msg);
+                    }
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using TestComData.Resources;
 using Xunit;
 
@@ -89,6 +90,18 @@ namespace TestComData.Tests
 
             Assert.False(card.WriteStoreName("Seventeen chars!!", out errMsg));
             Assert.Equal(Messages.Invalid_Data + " " + Messages.Data_Length_Limitation, errMsg);
+        }
+
+        [Fact]
+        public void ResetAllAKeysRekeysEverySectorWithHexKey()
+        {
+            var path = Card.NewPath();
+            Card.PutBlank(path);
+            var card = Card.Manager(path);
+
+            Assert.True(card.ResetAllAKeys("", "0xA0A1A2A3A4A5", 0, out var errMsg), errMsg);
+            for (int trailer = 3; trailer < 64; trailer += 4)
+                Assert.Equal(new byte[] { 0xA0, 0xA1, 0xA2, 0xA3, 0xA4, 0xA5 }, Card.Block(path, trailer).Take(6));
         }
     }
 }
