@@ -6,7 +6,7 @@
  * Each port opened by DE_InitPort is a reader of its own. Its card is the 1024-byte image file
  * (64 blocks of 16 bytes) named by DUALCARD_FILE when the port was opened: the card is on the
  * reader while the file exists. An empty file is a new blank card. The image is written back
- * after each DEA_Write.
+ * in place after each DEA_Write, so the file is never seen cut short.
  *
  * Build: gcc -shared -fPIC -o stubs/libDualCardDll.so stubs/DualCardDll.c
  */
@@ -177,7 +177,7 @@ int DEA_Write(int nPort, unsigned char blockno, int datalen, unsigned char *data
     if (!ready(r, blockno) || datalen != 16)
         return -1;
     memcpy(r->image + blockno * 16, data, 16);
-    f = fopen(r->path, "wb");
+    f = fopen(r->path, "r+b");
     if (!f)
         return -1;
     ok = fwrite(r->image, 1, sizeof r->image, f) == sizeof r->image;
