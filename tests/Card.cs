@@ -31,7 +31,16 @@ namespace TestComData.Tests
                 new byte[] { 0xFF, 0x07, 0x80, 0x69 }.CopyTo(image, trailer * 16 + 6);
             }
             BitConverter.GetBytes(number).CopyTo(image, 9 * 16);
-            File.WriteAllBytes(path, image);
+            Put(path, image);
+        }
+
+        /// <summary>
+        /// Puts on a card image whole: the reader never sees a half-written file, whose empty start is a blank card.
+        /// </summary>
+        public static void Put(string path, byte[] image)
+        {
+            File.WriteAllBytes(path + ".part", image);
+            File.Move(path + ".part", path);
         }
 
         public static void PutBlank(string path)

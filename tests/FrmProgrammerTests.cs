@@ -39,7 +39,7 @@ namespace TestComData.Tests
                     Card.TakeOff(path);
                     ((CheckBox)form.Controls["chkChangeKey"]).Checked = false;
                     ((CheckBox)form.Controls["chkReadOnly"]).Checked = true;
-                    File.WriteAllBytes(path, keyed);
+                    Card.Put(path, keyed);
                     Assert.True(Card.WaitFor(() => txtPre.Text == "501"));
                     Assert.Equal(501, Card.Number(path));
                     Assert.Equal("502", txtNew.Text);
