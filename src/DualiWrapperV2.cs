@@ -105,9 +105,9 @@ namespace TestComData
 
             if (!response)
             {
-                // This changes the caller's array in place. When that array is masterKeyBytes, the
-                // stored master key changes too.
-                key = ChangeKey(key);
+                // The alternate key is made in a copy, so neither the caller's array nor
+                // masterKeyBytes changes.
+                key = ChangeKey((byte[])key.Clone());
                 string errMsg3;
                 // The warm-up result is ignored; only the second authentication decides.
                 WarmUpProcess(out errMsg3);

@@ -83,6 +83,13 @@ namespace TestComData.Tests
             Assert.Null(card.ReadEltarelUniqueNumber(out var ok, out var errMsg));
             Assert.Equal(Messages.Authentication_Failed, errMsg);
 
+            // A failed read leaves the master key as it was.
+            var keyed = new CardManager("AAAAAA", false, 101);
+            Assert.Null(keyed.ReadEltarelUniqueNumber(out ok, out errMsg));
+            File.Delete(path);
+            Card.Put(path, 42, (byte)'A');
+            Assert.Equal(42, keyed.ReadEltarelUniqueNumber(out ok, out errMsg));
+
             Assert.False(card.WriteBarcodeUsingBlockNumber(7, "6260001", out errMsg));
             Assert.Equal(Messages.Wrong_Barcode_Block_Number, errMsg);
             Assert.False(card.WriteBarcodeUsingBlockNumber(11, "6260001", out errMsg));
