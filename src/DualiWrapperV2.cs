@@ -399,19 +399,20 @@ namespace TestComData
         }
 
         /// <summary>
-        /// Acts only while connected, so repeated calls do nothing. PORT is left at 0 afterwards,
-        /// and Connect uses that value unless a Configure call changes it.
+        /// Acts only while connected, so repeated calls do nothing. The connected port is closed,
+        /// and PORT is left at 0 afterwards: Connect uses that value unless a Configure call
+        /// changes it.
         /// </summary>
         void FreeResources()
         {
             if (connected)
             {
-                PORT = 0;
                 LowLevelAPI.DE_ClosePort(PORT);
                 LowLevelAPI.DE_BuzzerOn(PORT);
                 LowLevelAPI.DE_BuzzerOff(PORT);
                 LowLevelAPI.DE_BuzzerOn(PORT);
                 LowLevelAPI.DE_BuzzerOff(PORT);
+                PORT = 0;
                 connected = false;
             }
         }
