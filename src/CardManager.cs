@@ -483,9 +483,10 @@ namespace TestComData
             Boolean withWarmup = true)
         {
             int startBlock = 8;
-            // Three data blocks per four-block sector. For example, sequence 0 to 2 map to blocks
-            // 8 to 10, 3 maps to 12, and 5 maps to 14.
-            int blockNo = startBlock + 4 * (sequenceNumber / 3) + (sequenceNumber % 3);
+            // Three data blocks per four-block sector, less block 9, which holds the unique
+            // number. For example, sequence 0 maps to block 8, 1 to 10, 2 to 12, and 4 to 14.
+            int slot = sequenceNumber < 1 ? sequenceNumber : sequenceNumber + 1;
+            int blockNo = startBlock + 4 * (slot / 3) + (slot % 3);
             return ReadBarcodeUsingBlockNumber(blockNo, out ok, out errMsg, withWarmup);
         }
 
@@ -562,15 +563,24 @@ namespace TestComData
             if (duali.Read(LastAddRecordTimeBlockNumber, "", out strValue, out errMsg, withWarmup, ' '))
             {
                 // Expects the first 14 characters as yyyyMMddHHmmss, for example "20240131235959".
-                // A shorter or non-numeric block value throws instead of setting ok to false.
-                int year = int.Parse(strValue.Substring(0, 4));
-                int month = int.Parse(strValue.Substring(4, 2));
-                int day = int.Parse(strValue.Substring(6, 2));
-                int hour = int.Parse(strValue.Substring(8, 2));
-                int minute = int.Parse(strValue.Substring(10, 2));
-                int second = int.Parse(strValue.Substring(12, 2));
+                // A shorter or non-numeric block value, such as a blank card's, sets ok to false.
+                try
+                {
+                    int year = int.Parse(strValue.Substring(0, 4));
+                    int month = int.Parse(strValue.Substring(4, 2));
+                    int day = int.Parse(strValue.Substring(6, 2));
+                    int hour = int.Parse(strValue.Substring(8, 2));
+                    int minute = int.Parse(strValue.Substring(10, 2));
+                    int second = int.Parse(strValue.Substring(12, 2));
 
-                returnValue = new DateTime(year, month, day, hour, minute, second);
+                    returnValue = new DateTime(year, month, day, hour, minute, second);
+                }
+                catch (Exception ex) when (ex is FormatException || ex is ArgumentOutOfRangeException)
+                {
+                    ok = false;
+                    errMsg = Messages.Invalid_Data;
+                    returnValue = DateTime.MinValue;
+                }
             }
             else
             {
@@ -948,7 +958,9 @@ namespace TestComData
             Boolean withWarmup = true)
         {
             int startBlock = 8;
-            int blockNo = startBlock + 4 * (sequenceNumber / 3) + (sequenceNumber % 3);
+            // The same blocks as ReadBarcodeUsingSequenceNumber, so block 9 keeps the unique number.
+            int slot = sequenceNumber < 1 ? sequenceNumber : sequenceNumber + 1;
+            int blockNo = startBlock + 4 * (slot / 3) + (slot % 3);
             return WriteBarcodeUsingBlockNumber(blockNo, data, out errMsg, withWarmup);
         }
 

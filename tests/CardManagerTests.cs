@@ -52,8 +52,10 @@ namespace TestComData.Tests
         public void AddBarcodeAppendsAndThresholdUsesStoredTime()
         {
             var path = Card.NewPath();
-            Card.PutBlank(path);
+            Card.Put(path, 41);
             var card = Card.Manager(path);
+            Assert.Null(card.HasThresholdExpired(DateTime.Now, TimeSpan.FromHours(1), out var errMsg));
+            Assert.Equal(Messages.Invalid_Data, errMsg);
             var stored = new DateTime(2026, 3, 1, 8, 0, 0);
             var model = new CardDataModel
             {
@@ -62,12 +64,13 @@ namespace TestComData.Tests
                 NumberOfRecords = 3,
                 Barcodes = { "A1", "A2", "A3" }
             };
-            Assert.True(card.WriteModelToCard(model, out var errMsg), errMsg);
+            Assert.True(card.WriteModelToCard(model, out errMsg), errMsg);
 
             Assert.True(card.AddBarcode("B4", out errMsg), errMsg);
             var read = card.ReadModelFromCard(out var ok, out errMsg);
             Assert.Equal(new[] { "A1", "A2", "A3", "B4" }, read.Barcodes);
-            Assert.Equal("B4", card.ReadBlockAsString(12, out ok, out errMsg));
+            Assert.Equal("B4", card.ReadBlockAsString(13, out ok, out errMsg));
+            Assert.Equal(41, card.ReadEltarelUniqueNumber(out ok, out errMsg));
 
             Assert.True(card.HasThresholdExpired(stored.AddHours(2), TimeSpan.FromHours(1), out errMsg));
             Assert.False(card.HasThresholdExpired(stored.AddHours(1), TimeSpan.FromHours(1), out errMsg));
