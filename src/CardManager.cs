@@ -64,7 +64,7 @@ namespace TestComData
         /// <summary>
         /// Indicates whether card is detected on reader or not
         /// </summary>
-        private static Status status;
+        private Status status;
         /// <summary>
         /// Guards the detection loop so that one detect-and-read pass runs at a time; callers can
         /// take the same lock to keep their own card access from interleaving with the loop.
@@ -324,8 +324,6 @@ namespace TestComData
         /// <param name="sleepTime"></param>
         private void InitializeCheckerThread(Int32 sleepTime)
         {
-            // The status field is static and is shared by every CardManager instance, so starting
-            // a second checker resets the detection state of the first.
             status = Status.NOCARD;
             sleepInterval = sleepTime;
             // Runs as a background thread, so the endless CheckLoop does not keep the process

@@ -8,7 +8,6 @@ namespace TestComData.Tests
 {
     public class FrmProgrammerTests
     {
-        // One form a run: CardManager's detection status is shared by every checker thread.
         [Fact]
         public void NumbersEachPresentedCard()
         {
