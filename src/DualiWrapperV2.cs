@@ -27,7 +27,7 @@ namespace TestComData
         /// </summary>
         public DualiWrapperV2(byte[] keyBytes)
         {
-            PORT = 0x64;
+            PORT = 100;
             baudRate = 0;
             if (keyBytes != null)
             {
@@ -57,21 +57,21 @@ namespace TestComData
 
         #region private methods
         /// <summary>
-        /// The first reply byte is skipped, and the UID is the remaining num - 1 bytes. A reported
+        /// The first reply byte is skipped, and the UID is the remaining rRevLen - 1 bytes. A reported
         /// length of 0 makes the array size negative and throws.
         /// </summary>
         private bool AntiCollision(out byte[] uid)
         {
-            int num;
-            byte[] numArray = new byte[0x100];
-            if (LowLevelAPI.DEA_Anticoll(PORT, 0, out num, numArray) != 0)
+            int rRevLen;
+            byte[] rDataBuffer = new byte[0x100];
+            if (LowLevelAPI.DEA_Anticoll(PORT, 0, out rRevLen, rDataBuffer) != 0)
             {
                 uid = null;
                 return false;
             }
 
-            uid = new byte[num - 1];
-            Buffer.BlockCopy(numArray, 1, uid, 0, num - 1);
+            uid = new byte[rRevLen - 1];
+            Buffer.BlockCopy(rDataBuffer, 1, uid, 0, rRevLen - 1);
             return true;
         }
 
@@ -82,36 +82,35 @@ namespace TestComData
         /// </summary>
         private bool Authentication(byte[] key, Enums.KeyType keyType, int blockNumber)
         {
-            byte num;
+            byte mode;
             // Convert.ToByte throws OverflowException outside 0..255. The callers keep blockNumber
             // within 1..63.
-            byte num2 = Convert.ToByte(blockNumber);
-            Enums.KeyType keyType2 = keyType;
+            byte blockNo = Convert.ToByte(blockNumber);
 
-            if (keyType2 == Enums.KeyType.A)
+            if (keyType == Enums.KeyType.A)
             {
-                num = 0;
+                mode = 0;
             }
             else
             {
-                if (keyType2 != Enums.KeyType.B)
+                if (keyType != Enums.KeyType.B)
                 {
                     return false;
                 }
-                num = 4;
+                mode = 4;
             }
 
-            var response = LowLevelAPI.DEA_Authkey(PORT, num, key, num2) == 0;
+            var response = LowLevelAPI.DEA_Authkey(PORT, mode, key, blockNo) == 0;
 
             if (!response)
             {
                 // The alternate key is made in a copy, so neither the caller's array nor
                 // masterKeyBytes changes.
                 key = ChangeKey((byte[])key.Clone());
-                string errMsg3;
+                string errMsg;
                 // The warm-up result is ignored; only the second authentication decides.
-                WarmUpProcess(out errMsg3);
-                response = LowLevelAPI.DEA_Authkey(PORT, num, key, num2) == 0;
+                WarmUpProcess(out errMsg);
+                response = LowLevelAPI.DEA_Authkey(PORT, mode, key, blockNo) == 0;
             }
 
             return response;
@@ -325,7 +324,7 @@ namespace TestComData
         public void ConfigureComConnection(int port, int baudRate)
         {
             // Values of 100 or more are stored as port 1. Smaller values are used as given.
-            if (port >= 0x64)
+            if (port >= 100)
             {
                 PORT = 1;
                 this.baudRate = baudRate;
@@ -370,7 +369,7 @@ namespace TestComData
             if (connected)
                 return true;
 
-            if (((LowLevelAPI.DE_InitPort(PORT, baudRate) != PORT)))
+            if (LowLevelAPI.DE_InitPort(PORT, baudRate) != PORT)
             {
                 return false;
             }
@@ -587,11 +586,11 @@ namespace TestComData
         private bool ReadFromMifare(int blockNumber, out byte[] data)
         {
             
-            byte mode = Convert.ToByte(blockNumber);
+            byte blockNo = Convert.ToByte(blockNumber);
 
             byte[] rDataBuffer = new byte[0x100];
             int rRevLen;
-            if (LowLevelAPI.DEA_Read(PORT, mode, out rRevLen, rDataBuffer) != 0)
+            if (LowLevelAPI.DEA_Read(PORT, blockNo, out rRevLen, rDataBuffer) != 0)
             {
                 data = null;
                 return false;
@@ -607,21 +606,20 @@ namespace TestComData
         /// </summary>
         private bool ReqA()
         {
-            int num;
-            byte[] numArray = new byte[0x100];
-            var response = LowLevelAPI.DEA_Idle_Req(PORT, out num, numArray) == 0;
+            int rRevLen;
+            byte[] rDataBuffer = new byte[0x100];
+            var response = LowLevelAPI.DEA_Idle_Req(PORT, out rRevLen, rDataBuffer) == 0;
 
             return response;
         }
 
         private bool Selection(byte[] uid)
         {
-            int num;
+            int rRevLen;
             if (uid == null || uid.Length == 0) return false;
 
-            byte[] numArray = new byte[0x100];
-            // True only when DEA_Select returns 0.
-            var response = (LowLevelAPI.DEA_Select(PORT, uid, out num, numArray) != 0 ? 0 : 1) != 0;
+            byte[] rDataBuffer = new byte[0x100];
+            var response = LowLevelAPI.DEA_Select(PORT, uid, out rRevLen, rDataBuffer) == 0;
             return response;
         }
 
@@ -831,9 +829,9 @@ namespace TestComData
         private bool WriteToMifare(int blockNumber, byte[] data)
         {
             bool response;
-            byte mode = Convert.ToByte(blockNumber);            
+            byte blockNo = Convert.ToByte(blockNumber);            
             // 0x10 is a 16-byte length, so data must hold at least 16 bytes.
-            response = LowLevelAPI.DEA_Write(PORT, mode, 0x10, data) == 0;
+            response = LowLevelAPI.DEA_Write(PORT, blockNo, 0x10, data) == 0;
             return response;
         }       
         #endregion
