@@ -106,7 +106,7 @@ namespace TestComData
             {
                 // The alternate key is made in a copy, so neither the caller's array nor
                 // masterKeyBytes changes.
-                key = ChangeKey((byte[])key.Clone());
+                key = ToggleKey((byte[])key.Clone());
                 string errMsg;
                 // The warm-up result is ignored; only the second authentication decides.
                 WarmUpProcess(out errMsg);
@@ -121,7 +121,7 @@ namespace TestComData
         /// the passed array. Any other key gets its first six bytes set to 0xFF. An array shorter
         /// than six bytes throws inside the try and comes back partly overwritten.
         /// </summary>
-        private byte[] ChangeKey(byte[] key)
+        private byte[] ToggleKey(byte[] key)
         {
             try
             {
@@ -335,7 +335,7 @@ namespace TestComData
                 this.baudRate = baudRate;
             }
         }
-        public void ConfigureCOMConnection(string portName, int baudRate)
+        public void ConfigureComConnection(string portName, int baudRate)
         {
             // Drops a three-character prefix, e.g. "COM7" gives port 7. Shorter names or a
             // non-numeric remainder throw.
