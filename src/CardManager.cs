@@ -155,8 +155,7 @@ namespace TestComData
             if (!duali.WarmUpProcess(out errMsg))
                 return false;
 
-            var num = 0;
-            num = ReadNumberOfRecords(out var ok, out errMsg, false);
+            var num = ReadNumberOfRecords(out var ok, out errMsg, false);
             if (ok)
             {
                 // The barcode is written before the count is raised. If the count write fails, the
@@ -240,9 +239,9 @@ namespace TestComData
                 ok = duali.WarmUpProcess(out errMsg);
                 if (ok)
                 {
-                    // The value 9 is not zero, so only the key of EltarelBlockNumber's sector is
-                    // changed, not all sectors.
-                    ok = ResetAllAKeys(oldkey, newKey, 9, out errMsg);
+                    // A block number other than zero changes only the key of EltarelBlockNumber's
+                    // sector, not all sectors.
+                    ok = ResetAllAKeys(oldkey, newKey, EltarelBlockNumber, out errMsg);
                 }
             }
             else
@@ -397,8 +396,7 @@ namespace TestComData
                 // value gives UNKNOWN with ok still true, so only a failed read sets ok to false.
                 if (duali.Read(ApplicationTypeBlockNumber, "", out int hex, out errMsg, withWarmup))
                 {
-                    var v = hex;
-                    switch (v)
+                    switch (hex)
                     {
                         case 101:
                             {
@@ -430,7 +428,7 @@ namespace TestComData
             bool detectOk;
             int? returnValue = null;
             ok = false;
-            detectOk = (duali.Read(EltarelBlockNumber, "", out int hex, out errMsg, withWarmup) ? true : false);
+            detectOk = duali.Read(EltarelBlockNumber, "", out int hex, out errMsg, withWarmup);
 
             if (detectOk)
             {
@@ -821,7 +819,7 @@ namespace TestComData
                     // The loop leaves i at 67 when every trailer succeeds; a break leaves i at
                     // most 63, so this gives false on the first failure. Sectors changed before
                     // the failure keep the new key.
-                    result = ((i > 63) ? true : false);
+                    result = i > 63;
                 }
                 else
                 {
@@ -865,7 +863,7 @@ namespace TestComData
                             break;
                         }
                     }
-                    result = (i > 63 ? true : false);
+                    result = i > 63;
                 }
                 else
                 {
@@ -1094,7 +1092,7 @@ namespace TestComData
         public Boolean WriteNumberOfRecords(int numOfRecords, out String errMsg, Boolean withWarmup = true)
         {
             return (duali.Write(NumberOfRecordsBlockNumber, "",
-                (Int32)numOfRecords, out errMsg, withWarmup));
+                numOfRecords, out errMsg, withWarmup));
         }
 
         /// <summary>
