@@ -609,7 +609,7 @@ namespace TestComData
                 return null;
             // Unwrapping the nullable gives 0 on a failed read, but the check below returns null
             // in that case anyway.
-            model.EltarelBlockNumber = ReadEltarelUniqueNumber(out ok, out errMsg, false) ?? default(int);
+            model.EltarelUniqueNumber = ReadEltarelUniqueNumber(out ok, out errMsg, false) ?? default(int);
             if (!ok)
             {
                 return null;

@@ -14,13 +14,13 @@ namespace TestComData
         /// Defaults to zero until a read from the card succeeds; a failed read leaves it at zero
         /// and fills ErrorMessage instead.
         /// </summary>
-        public int EltarelBlockNumber { get; set; }
+        public int EltarelUniqueNumber { get; set; }
 
         public string ErrorMessage { get; set; }
 
         public EltarelCardDataModel()
         {
-            EltarelBlockNumber = 0;
+            EltarelUniqueNumber = 0;
             ErrorMessage = "";
         }
     }

@@ -43,7 +43,7 @@ namespace TestComData
                     MessageBox.Show(e.cardDataModel.ErrorMessage);
                     return;
                 }
-                txtPre.Text = e.cardDataModel.EltarelBlockNumber.ToString();
+                txtPre.Text = e.cardDataModel.EltarelUniqueNumber.ToString();
                 string msg = "";
                 if (!chkReadOnly.Checked)
                 {
