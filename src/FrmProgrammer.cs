@@ -1,8 +1,5 @@
 using System;
-using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
-using TestComData;
 
 namespace TestComData
 {
@@ -26,7 +23,7 @@ namespace TestComData
             // thread.
             CheckForIllegalCrossThreadCalls = false;            
             _card = new CardManager("", true, 100, 0, true, 200);
-            _card.EltarelCard += new EventHandler<TestComData.EventArguments.EltarelCardEventArgs>(Card_Card);
+            _card.EltarelCard += new EventHandler<TestComData.EventArguments.EltarelCardEventArgs>(Card_EltarelCard);
         }
 
         /// <summary>
@@ -34,7 +31,7 @@ namespace TestComData
         /// read-only is checked, it writes txtNew and advances it by one, e.g. after writing 41 the
         /// field shows 42. With change key checked, it then changes the card's key.
         /// </summary>
-        void Card_Card(object sender, TestComData.EventArguments.EltarelCardEventArgs e)
+        void Card_EltarelCard(object sender, TestComData.EventArguments.EltarelCardEventArgs e)
         {
             try
             {
