@@ -158,9 +158,7 @@ namespace TestComData
             Int32 response;
             if (bytes != null && bytes.Length >= 4)
             {
-                byte[] data = new byte[4];
-                Buffer.BlockCopy(bytes, 0, data, 0, 4);               
-                response = BitConverter.ToInt32(data, 0);
+                response = BitConverter.ToInt32(bytes, 0);
             }
             else
             {
