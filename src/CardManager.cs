@@ -478,12 +478,18 @@ namespace TestComData
             out String errMsg,
             Boolean withWarmup = true)
         {
+            return ReadBarcodeUsingBlockNumber(BarcodeBlockNumber(sequenceNumber), out ok, out errMsg, withWarmup);
+        }
+
+        /// <summary>
+        /// Three data blocks per four-block sector from block 8, less block 9, which holds the
+        /// unique number. For example, sequence 0 maps to block 8, 1 to 10, 2 to 12, and 4 to 14.
+        /// </summary>
+        private int BarcodeBlockNumber(Int32 sequenceNumber)
+        {
             int startBlock = 8;
-            // Three data blocks per four-block sector, less block 9, which holds the unique
-            // number. For example, sequence 0 maps to block 8, 1 to 10, 2 to 12, and 4 to 14.
             int slot = sequenceNumber < 1 ? sequenceNumber : sequenceNumber + 1;
-            int blockNo = startBlock + 4 * (slot / 3) + (slot % 3);
-            return ReadBarcodeUsingBlockNumber(blockNo, out ok, out errMsg, withWarmup);
+            return startBlock + 4 * (slot / 3) + (slot % 3);
         }
 
         /// <summary>
@@ -953,11 +959,7 @@ namespace TestComData
             out String errMsg,
             Boolean withWarmup = true)
         {
-            int startBlock = 8;
-            // The same blocks as ReadBarcodeUsingSequenceNumber, so block 9 keeps the unique number.
-            int slot = sequenceNumber < 1 ? sequenceNumber : sequenceNumber + 1;
-            int blockNo = startBlock + 4 * (slot / 3) + (slot % 3);
-            return WriteBarcodeUsingBlockNumber(blockNo, data, out errMsg, withWarmup);
+            return WriteBarcodeUsingBlockNumber(BarcodeBlockNumber(sequenceNumber), data, out errMsg, withWarmup);
         }
 
         /// <summary>
